@@ -1,0 +1,88 @@
+using System;
+using System.Collections.ObjectModel;
+using Microsoft.SqlServer.Management.Trace;
+using Microsoft.SqlServer.Management.Common;
+using System.Windows.Threading;
+
+namespace StressServer.Model
+{
+    public class QueryEndEvent
+    {
+        public int CPUTime; public int ClientProcessId; public int ConnectionId; public DateTime CurrentTime; public DateTime StartTime; public DateTime EndTime; public string DatabaseName; public int Duration;
+        public int Error;
+        public int SPID;
+        public int RequestID;
+        public Guid SessionID;
+        public string TextData;
+    }
+
+    public class ProfilerReader
+    {
+        public delegate void QueryEndEventRecieved();
+        public event QueryEndEventRecieved OnEventRecieved;
+        public ObservableCollection<QueryEndEvent> QueryEndEvents;
+        private bool _StopTrace = false;
+        public bool StopTrace { get { return _StopTrace; } set { _StopTrace = value; } }
+        public ProfilerReader(String Server)
+        {
+            _Server = new TraceServer();
+            _Connection = new SqlConnectionInfo(Server);
+            QueryEndEvents = new ObservableCollection<QueryEndEvent>();
+        }
+        private TraceServer _Server;
+        private SqlConnectionInfo _Connection;
+        private DispatcherTimer _Timer;
+        public void StartTrace()
+        {
+            // Set before InitializeAsReader, which uses this connection to start the trace as the
+            // current Windows user.
+            _Connection.UseIntegratedSecurity = true;
+            // Initialize the Server Object as a Reader
+            _Server.InitializeAsReader(_Connection, Environment.CurrentDirectory + "//SSAS 2012.tdf");
+            // DispatcherTimer raises Tick on the dispatcher thread that created it, so StartTrace
+            // must run on the interface thread.
+            _Timer = new DispatcherTimer();
+            _Timer.Interval = TimeSpan.FromSeconds(1);
+            _Timer.Tick += _Timer_Tick;
+            _Timer.Start();
+        }
+
+        void _Timer_Tick(object sender, EventArgs e)
+        {
+            // Stopping first keeps ticks from piling up while ReadTrace runs; ReadTrace restarts
+            // the timer when it finishes.
+            _Timer.Stop();
+            if (!StopTrace)
+                ReadTrace();
+            else
+            {
+                // Once StopTrace is set, the timer is never restarted, so the trace is closed only
+                // once.
+                _Server.Stop();
+                _Server.Close();
+                _Timer.Stop();
+            }
+
+        }
+
+        public void ReadTrace()
+        {
+            // Field names are printed again on every tick.
+            for (int i=0; i < _Server.FieldCount; i++)
+            {
+                Console.WriteLine(_Server.GetName(i));
+            }
+
+            while(_Server.Read())
+            {
+                var loginName = _Server["LoginName"];
+                QueryEndEvent q = new QueryEndEvent();
+            }
+
+
+            _Timer.Start();
+        }
+
+
+    }
+}
