@@ -163,6 +163,7 @@ namespace StressTesterCommon
             var Elem = Doc.Element("queryresult");
 
             _QueryName = Elem.Element("name").Value;
+            _ClientId = Guid.Parse(Elem.Element("clientid").Value);
             _QueryText = Elem.Element("querytext").Value;
             _Duration = int.Parse(Elem.Element("duration").Value);
             _ErrorId = int.Parse(Elem.Element("errorid").Value);

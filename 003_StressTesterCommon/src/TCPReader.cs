@@ -22,7 +22,12 @@ namespace StressTesterCommon
             var bytesReadTotal = 0;
             while (bytesReadTotal < readSize)
             {
-                bytesReadTotal += Stream.Read(ByteData, bytesReadTotal, ByteData.Length - bytesReadTotal);
+                var bytesRead = Stream.Read(ByteData, bytesReadTotal, ByteData.Length - bytesReadTotal);
+                if (bytesRead == 0)
+                {
+                    throw new EndOfStreamException();
+                }
+                bytesReadTotal += bytesRead;
             }
             Message.Length = BitConverter.ToInt32(ByteData, 0);
 
@@ -31,7 +36,12 @@ namespace StressTesterCommon
             bytesReadTotal = 0;
             while (bytesReadTotal < readSize)
             {
-                bytesReadTotal += Stream.Read(ByteData, bytesReadTotal, ByteData.Length - bytesReadTotal);
+                var bytesRead = Stream.Read(ByteData, bytesReadTotal, ByteData.Length - bytesReadTotal);
+                if (bytesRead == 0)
+                {
+                    throw new EndOfStreamException();
+                }
+                bytesReadTotal += bytesRead;
             }
             Message.MessageType = (MessageTypes)BitConverter.ToInt32(ByteData, 0);
 

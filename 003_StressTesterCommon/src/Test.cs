@@ -99,7 +99,8 @@ namespace StressTesterCommon {
             int colDatabase = -1;
 
             bool isInDbOfInterest = false;
-            for (int i = 0; i <= (tFile.FieldCount); i++) {
+            HashSet<string> keptHashes = new HashSet<string>();
+            for (int i = 0; i < (tFile.FieldCount); i++) {
                 // Column names are matched case-insensitively by upper-casing them.
                 switch (((TraceReader)tFile).GetName(i).ToUpper()) {
                     case "DATABASENAME":
@@ -127,7 +128,10 @@ namespace StressTesterCommon {
                         // Column 2 is read as the query text and column 0 as the event name.
                         q.Text = ((TraceReader)tFile).GetString(2);
                         q.Name = "Tracefile query " + counter;
-                        this._Queries.Add(q);
+                        // With UniqueQueriesOnly, a query whose Hash was already kept is skipped.
+                        if (!UniqueQueriesOnly || keptHashes.Add(q.Hash)) {
+                            this._Queries.Add(q);
+                        }
                     }
                 }
                 // The counter advances for every trace row, not only kept queries, so names follow
