@@ -44,7 +44,11 @@ namespace StressTesterCommon
         /// <summary>
         /// Has no comment describing direction or meaning.
         /// </summary>
-        ClientTestStarted=15
+        ClientTestStarted=15,
+
+        Abort = 16,                  // Server instructs client to abort the running test
+
+        Disconnect = 17              // Server instructs client to disconnect
     }
 
    

@@ -38,6 +38,7 @@ namespace Microsoft.AnalysisServices.AdomdClient
             var Builder = new DbConnectionStringBuilder { ConnectionString = ConnectionString };
             string[] Source = ((string)Builder["Data Source"]).Split(':');
             _Client = new TcpClient(Source[0], Source.Length > 1 ? int.Parse(Source[1]) : 2383);
+            _Client.NoDelay = true;
             _Reader = new BinaryReader(_Client.GetStream());
             _Writer = new BinaryWriter(_Client.GetStream());
             try

@@ -99,6 +99,7 @@ namespace AnalysisServices
             int ConnectionId = Interlocked.Increment(ref _ConnectionCount);
             Guid SessionId = Guid.NewGuid();
             string Database = null;
+            Client.NoDelay = true;
             var Reader = new BinaryReader(Client.GetStream());
             var Writer = new BinaryWriter(Client.GetStream());
 

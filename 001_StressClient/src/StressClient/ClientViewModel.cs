@@ -271,12 +271,12 @@ namespace StressClient
             switch (Msg.MessageType)
             {
                 //received ok back from server after connection
-                case MessageTypes.Ok:
+                case MessageTypes.ServerMessage:
                     AddMessage(Msg.Message);
                     break;
 
                 //received execute from server
-                case MessageTypes.Execute:
+                case MessageTypes.ExecuteTest:
                     AddMessage("Execute test");
                     break;
 
@@ -291,11 +291,11 @@ namespace StressClient
                     AddMessage("Disconnect from me");
                     break;
 
-                // StartTest and AbortTest add no log entry.
-                case MessageTypes.StartTest:
+                // ClientTestStarted and ClientAbortTest add no log entry.
+                case MessageTypes.ClientTestStarted:
                     break;
 
-                case MessageTypes.AbortTest:
+                case MessageTypes.ClientAbortTest:
                     break;
             }
         }
@@ -344,7 +344,7 @@ namespace StressClient
             OnPropertyChanged("CompletedQueries");
             }
 
-            if (Result.ExecuteStatus == QueryExecuteStatus.Failed)
+            if (Result.ExecuteStatus == QueryExecuteStatus.QueryFailed)
             {
                 lock (_LockQueryErrors)
                 {
