@@ -77,6 +77,22 @@ namespace StressServer.Model
             {
                 var loginName = _Server["LoginName"];
                 QueryEndEvent q = new QueryEndEvent();
+                q.CPUTime = Convert.ToInt32(_Server["CPUTime"]);
+                q.ClientProcessId = Convert.ToInt32(_Server["ClientProcessID"]);
+                q.ConnectionId = Convert.ToInt32(_Server["ConnectionID"]);
+                q.CurrentTime = Convert.ToDateTime(_Server["CurrentTime"]);
+                q.StartTime = Convert.ToDateTime(_Server["StartTime"]);
+                q.EndTime = Convert.ToDateTime(_Server["EndTime"]);
+                q.DatabaseName = Convert.ToString(_Server["DatabaseName"]);
+                q.Duration = Convert.ToInt32(_Server["Duration"]);
+                q.Error = Convert.ToInt32(_Server["Error"]);
+                q.SPID = Convert.ToInt32(_Server["SPID"]);
+                q.RequestID = Convert.ToInt32(_Server["RequestID"]);
+                q.SessionID = new Guid(Convert.ToString(_Server["SessionID"]));
+                q.TextData = Convert.ToString(_Server["TextData"]);
+                QueryEndEvents.Add(q);
+                if (OnEventRecieved != null)
+                    OnEventRecieved();
             }
 
 
