@@ -144,8 +144,8 @@ namespace StressClient
 
             case MessageTypes.TestConnection:
               bool Result = _TestConfiguration.Connection.TestConnection();
-              Send(Result ? MessageTypes.TestConnectionOk : MessageTypes.TestConnectionFailed, "");
               Raise(() => OnTestConnection?.Invoke(Result));
+              Send(Result ? MessageTypes.TestConnectionOk : MessageTypes.TestConnectionFailed, "");
               break;
 
             case MessageTypes.ExecuteTest:
@@ -180,7 +180,8 @@ namespace StressClient
 
     /// <summary>
     /// Runs the test on one TestThread per TestThreadCount, each with its own connection to the
-    /// target, and reports its end unless it was aborted.
+    /// target, and reports its end unless it was aborted. Each event is raised before the server
+    /// hears of it, so that the server's answer (a Disconnect) comes after it.
     /// </summary>
     private void RunTest()
     {
@@ -201,8 +202,9 @@ namespace StressClient
           Workers.Add(Worker);
           if (!Worker.Con.Connect())
           {
-            Send(MessageTypes.ClientAbortTest, "");
+            _IsTestRunning = false;
             Raise(() => OnTestAborted?.Invoke());
+            Send(MessageTypes.ClientAbortTest, "");
             return;
           }
           Worker.MyThread = new Thread(() => RunQueries(Configuration, Worker.Con));
@@ -211,15 +213,15 @@ namespace StressClient
         Send(MessageTypes.ClientTestStarted, "");
         Workers.ForEach(Worker => Worker.MyThread.Start());
         Workers.ForEach(Worker => Worker.MyThread.Join());
+        _IsTestRunning = false;
         if (!_AbortTest.WaitOne(0))
         {
-          Send(MessageTypes.TestCompleted, "");
           Raise(() => OnTestCompleted?.Invoke());
+          Send(MessageTypes.TestCompleted, "");
         }
       }
       finally
       {
-        _IsTestRunning = false;
         Workers.ForEach(Worker => Worker.Con.Disconnect());
       }
     }
