@@ -36,9 +36,7 @@ namespace Microsoft.AnalysisServices.AdomdClient
         public void Open()
         {
             var Builder = new DbConnectionStringBuilder { ConnectionString = ConnectionString };
-            string[] Source = ((string)Builder["Data Source"]).Split(':');
-            _Client = new TcpClient(Source[0], Source.Length > 1 ? int.Parse(Source[1]) : 2383);
-            _Client.NoDelay = true;
+            _Client = ConnectTo((string)Builder["Data Source"]);
             _Reader = new BinaryReader(_Client.GetStream());
             _Writer = new BinaryWriter(_Client.GetStream());
             try
@@ -62,6 +60,15 @@ namespace Microsoft.AnalysisServices.AdomdClient
         #endregion
 
         #region Methods
+
+        /// <summary>
+        ///     Connects to a server named as host or host:port, 2383 when no port is given.
+        /// </summary>
+        internal static TcpClient ConnectTo(string Server)
+        {
+            string[] Source = Server.Split(':');
+            return new TcpClient(Source[0], Source.Length > 1 ? int.Parse(Source[1]) : 2383) { NoDelay = true };
+        }
 
         /// <summary>
         ///     Sends one request and returns the server's answer; throws when there is no open

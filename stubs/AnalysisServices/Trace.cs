@@ -117,8 +117,7 @@ namespace Microsoft.SqlServer.Management.Trace
         public void InitializeAsReader(SqlConnectionInfo ConnectionInfo, string TemplateFile)
         {
             _Names = File.ReadAllLines(TemplateFile).Where(Line => Line.Trim() != "").ToList();
-            string[] Source = ConnectionInfo.ServerName.Split(':');
-            _Client = new TcpClient(Source[0], Source.Length > 1 ? int.Parse(Source[1]) : 2383);
+            _Client = Microsoft.AnalysisServices.AdomdClient.AdomdConnection.ConnectTo(ConnectionInfo.ServerName);
             _Reader = new BinaryReader(_Client.GetStream());
             var Writer = new BinaryWriter(_Client.GetStream());
             Writer.Write("TRACE");
