@@ -3,6 +3,8 @@ using System.Collections.ObjectModel;
 using Microsoft.SqlServer.Management.Trace;
 using Microsoft.SqlServer.Management.Common;
 using System.Windows.Threading;
+using System.Threading;
+using StressTesterCommon;
 
 namespace StressServer.Model
 {
@@ -27,7 +29,9 @@ namespace StressServer.Model
         {
             _Server = new TraceServer();
             _Connection = new SqlConnectionInfo(Server);
-            QueryEndEvents = new ObservableCollection<QueryEndEvent>();
+            // ReadTrace adds to it from its own thread, so its change notices go to each
+            // listener's dispatcher.
+            QueryEndEvents = new MTObservableCollection<QueryEndEvent>();
         }
         private TraceServer _Server;
         private SqlConnectionInfo _Connection;
@@ -39,6 +43,9 @@ namespace StressServer.Model
             _Connection.UseIntegratedSecurity = true;
             // Initialize the Server Object as a Reader
             _Server.InitializeAsReader(_Connection, Environment.CurrentDirectory + "//SSAS 2012.tdf");
+            // Read waits for each next event until the trace is stopped, so ReadTrace runs on a
+            // thread of its own.
+            new Thread(ReadTrace) { IsBackground = true }.Start();
             // DispatcherTimer raises Tick on the dispatcher thread that created it, so StartTrace
             // must run on the interface thread.
             _Timer = new DispatcherTimer();
@@ -49,15 +56,14 @@ namespace StressServer.Model
 
         void _Timer_Tick(object sender, EventArgs e)
         {
-            // Stopping first keeps ticks from piling up while ReadTrace runs; ReadTrace restarts
-            // the timer when it finishes.
+            // Each tick only looks at StopTrace; the timer is started again until it is set.
             _Timer.Stop();
             if (!StopTrace)
-                ReadTrace();
+                _Timer.Start();
             else
             {
                 // Once StopTrace is set, the timer is never restarted, so the trace is closed only
-                // once.
+                // once. Stopping the trace ends ReadTrace's wait for the next event.
                 _Server.Stop();
                 _Server.Close();
                 _Timer.Stop();
@@ -67,7 +73,7 @@ namespace StressServer.Model
 
         public void ReadTrace()
         {
-            // Field names are printed again on every tick.
+            // Field names are printed once, when the trace starts.
             for (int i=0; i < _Server.FieldCount; i++)
             {
                 Console.WriteLine(_Server.GetName(i));
@@ -94,9 +100,6 @@ namespace StressServer.Model
                 if (OnEventRecieved != null)
                     OnEventRecieved();
             }
-
-
-            _Timer.Start();
         }
 
 

@@ -126,16 +126,21 @@ namespace Microsoft.SqlServer.Management.Trace
         }
 
         /// <summary>
-        ///     Answers false at once while no new event has come.
+        ///     Waits for the next event; answers false once the trace is stopped.
         /// </summary>
         public override bool Read()
         {
-            if (!_Client.GetStream().DataAvailable)
-                return false;
             var Event = new Dictionary<string, string>();
-            for (int Count = _Reader.ReadInt32(); Count > 0; Count--)
+            try
             {
-                Event[_Reader.ReadString()] = _Reader.ReadString();
+                for (int Count = _Reader.ReadInt32(); Count > 0; Count--)
+                {
+                    Event[_Reader.ReadString()] = _Reader.ReadString();
+                }
+            }
+            catch (Exception)
+            {
+                return false;
             }
             _Values = _Names.Select(Name => Event.ContainsKey(Name) ? Event[Name] : "").ToArray();
             return true;

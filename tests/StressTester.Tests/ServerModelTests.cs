@@ -53,8 +53,9 @@ namespace StressTester.Tests
 
             // The tick after StopTrace closes the trace, so later queries are not read.
             Reader.StopTrace = true;
-            Con.ExecuteQuery(new Query { Text = "SELECT 3" });
             Thread.Sleep(1500);
+            Con.ExecuteQuery(new Query { Text = "SELECT 3" });
+            Thread.Sleep(500);
             Assert.Equal(2, Raised);
             Con.Disconnect();
             Target.Stop();
