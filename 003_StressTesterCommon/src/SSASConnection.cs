@@ -119,7 +119,9 @@ namespace StressTesterCommon
         {
             bool IsConnected = false;
             
-            // Each call replaces the stored connection without closing the previous one.
+            // A connection stored by an earlier call is closed before it is replaced.
+            if (_Con != null)
+                _Con.Close();
             _Con = new AdomdConnection();
             _Con.ConnectionString = this.ConnectionString;
 

@@ -86,61 +86,64 @@ namespace StressTesterCommon {
 
             TraceFile tFile = new TraceFile();
             tFile.InitializeAsReader(Path);
-            int counter = 1;
-            this._Queries = new List<Query>();
-            this._Name = fInfo.Name;
-            this._Connection = new Connection();
-            this._Connection.ConnectionType = StressTesterCommon.ConnectionType.SSAS;
-            this._Connection.Server = Server;
-            this._Connection.Database = Database;
-            // The caller's connection type is the one that remains.
-            this._Connection.ConnectionType = ConnectionType;
-            //First we'll find the column index of certain columns
-            int colDatabase = -1;
+            try {
+                int counter = 1;
+                this._Queries = new List<Query>();
+                this._Name = fInfo.Name;
+                this._Connection = new Connection();
+                this._Connection.ConnectionType = StressTesterCommon.ConnectionType.SSAS;
+                this._Connection.Server = Server;
+                this._Connection.Database = Database;
+                // The caller's connection type is the one that remains.
+                this._Connection.ConnectionType = ConnectionType;
+                //First we'll find the column index of certain columns
+                int colDatabase = -1;
 
-            bool isInDbOfInterest = false;
-            HashSet<string> keptHashes = new HashSet<string>();
-            for (int i = 0; i < (tFile.FieldCount); i++) {
-                // Column names are matched case-insensitively by upper-casing them.
-                switch (((TraceReader)tFile).GetName(i).ToUpper()) {
-                    case "DATABASENAME":
-                        colDatabase = i;
-                        break;
+                bool isInDbOfInterest = false;
+                HashSet<string> keptHashes = new HashSet<string>();
+                for (int i = 0; i < (tFile.FieldCount); i++) {
+                    // Column names are matched case-insensitively by upper-casing them.
+                    switch (((TraceReader)tFile).GetName(i).ToUpper()) {
+                        case "DATABASENAME":
+                            colDatabase = i;
+                            break;
+                    }
                 }
-            }
 
-            //reading data from the trace file
-            while ((((TraceReader)tFile).Read())) {
-                isInDbOfInterest = false;
-                //we're only looking for "Query End" events.
-                if (((TraceReader)tFile).GetString(0) == "Query End") {
-                    // When no database column was found, Query End events from every database are
-                    // kept.
-                    if (colDatabase > 0) {
-                        if (string.Equals(this._Connection.Database, ((TraceReader)tFile).GetString(colDatabase), StringComparison.OrdinalIgnoreCase)) {
+                //reading data from the trace file
+                while ((((TraceReader)tFile).Read())) {
+                    isInDbOfInterest = false;
+                    //we're only looking for "Query End" events.
+                    if (((TraceReader)tFile).GetString(0) == "Query End") {
+                        // When no database column was found, Query End events from every database are
+                        // kept.
+                        if (colDatabase > 0) {
+                            if (string.Equals(this._Connection.Database, ((TraceReader)tFile).GetString(colDatabase), StringComparison.OrdinalIgnoreCase)) {
+                                isInDbOfInterest = true;
+                            }
+                        } else {
                             isInDbOfInterest = true;
                         }
-                    } else {
-                        isInDbOfInterest = true;
-                    }
-                    if (isInDbOfInterest) {
-                        Query q = new Query();
-                        // Column 2 is read as the query text and column 0 as the event name.
-                        q.Text = ((TraceReader)tFile).GetString(2);
-                        q.Name = "Tracefile query " + counter;
-                        // With UniqueQueriesOnly, a query whose Hash was already kept is skipped.
-                        if (!UniqueQueriesOnly || keptHashes.Add(q.Hash)) {
-                            this._Queries.Add(q);
+                        if (isInDbOfInterest) {
+                            Query q = new Query();
+                            // Column 2 is read as the query text and column 0 as the event name.
+                            q.Text = ((TraceReader)tFile).GetString(2);
+                            q.Name = "Tracefile query " + counter;
+                            // With UniqueQueriesOnly, a query whose Hash was already kept is skipped.
+                            if (!UniqueQueriesOnly || keptHashes.Add(q.Hash)) {
+                                this._Queries.Add(q);
+                            }
                         }
                     }
-                }
-                // The counter advances for every trace row, not only kept queries, so names follow
-                // row position and can skip numbers. If rows 1 and 2 are other events, the first
-                // kept query is "Tracefile query 3".
-                counter += 1;
+                    // The counter advances for every trace row, not only kept queries, so names follow
+                    // row position and can skip numbers. If rows 1 and 2 are other events, the first
+                    // kept query is "Tracefile query 3".
+                    counter += 1;
 
+                }
+            } finally {
+                ((TraceReader)tFile).Close();
             }
-            ((TraceReader)tFile).Close();
         }
 
         public void SaveToFile(String FilePath) {
@@ -228,9 +231,11 @@ namespace StressTesterCommon {
                 // Success only means execution did not throw; the returned reader is not
                 // inspected.
                 System.Xml.XmlReader reader = cmd.ExecuteXmlReader();
-
+                reader.Close();
             } catch (Exception) {
                 return false;
+            } finally {
+                cn.Close();
             }
             //Success - Return True
             return true;

@@ -28,6 +28,8 @@ namespace AnalysisServices
 
         private int _ConnectionCount = 0;
 
+        private int _OpenConnections = 0;
+
         #endregion
 
         #region Constructors and Destructors
@@ -47,6 +49,17 @@ namespace AnalysisServices
             get
             {
                 return ((IPEndPoint)_Listener.LocalEndpoint).Port;
+            }
+        }
+
+        /// <summary>
+        ///     How many client connections are open now.
+        /// </summary>
+        public int OpenConnections
+        {
+            get
+            {
+                return _OpenConnections;
             }
         }
 
@@ -97,6 +110,7 @@ namespace AnalysisServices
         private void Serve(TcpClient Client)
         {
             int ConnectionId = Interlocked.Increment(ref _ConnectionCount);
+            Interlocked.Increment(ref _OpenConnections);
             Guid SessionId = Guid.NewGuid();
             string Database = null;
             Client.NoDelay = true;
@@ -148,6 +162,7 @@ namespace AnalysisServices
                     _Traces.Remove(Writer);
                 }
                 Client.Close();
+                Interlocked.Decrement(ref _OpenConnections);
             }
         }
 

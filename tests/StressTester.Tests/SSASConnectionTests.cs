@@ -69,6 +69,12 @@ namespace StressTester.Tests
             var Cleared = new Test();
             Cleared.Connection = Target(_Server.Port, "Sales");
             Assert.True(Cleared.ClearCache());
+            // The connection it opened is closed again.
+            for (int Wait = 0; Wait < 50 && _Server.OpenConnections > 0; Wait++)
+            {
+                System.Threading.Thread.Sleep(20);
+            }
+            Assert.Equal(0, _Server.OpenConnections);
 
             Cleared.Connection = Target(FreePort(), "Sales");
             Assert.False(Cleared.ClearCache());
