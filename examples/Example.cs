@@ -22,7 +22,8 @@ namespace Example
             Definition.LoadFromFile(Args.Length > 0 ? Args[0] : "example.test.xml");
             Console.WriteLine("Connection to " + Definition.Connection.Server + ": " + Definition.Connection.TestConnection());
 
-            // StopTrace is watched by a DispatcherTimer, so the trace starts on a dispatcher of its own.
+            // StopTrace is watched by a DispatcherTimer, so the trace starts on a dispatcher of its
+            // own.
             var Reader = new ProfilerReader(Definition.Connection.Server);
             var Started = new ManualResetEvent(false);
             new Thread(() =>
@@ -40,7 +41,8 @@ namespace Example
             }
             Definition.Connection.Disconnect();
 
-            // Events are read as they come; the tick after StopTrace, within a second, closes the trace.
+            // Events are read as they come; the tick after StopTrace, within a second, closes the
+            // trace.
             Thread.Sleep(2000);
             Reader.StopTrace = true;
             foreach (QueryEndEvent Event in Reader.QueryEndEvents)

@@ -120,8 +120,7 @@ namespace StressTesterCommon
             bool IsConnected = false;
             
             // A connection stored by an earlier call is closed before it is replaced.
-            if (_Con != null)
-                _Con.Close();
+            Dispose();
             _Con = new AdomdConnection();
             _Con.ConnectionString = this.ConnectionString;
 
