@@ -101,9 +101,9 @@ namespace StressTesterCommon {
 
                 bool isInDbOfInterest = false;
                 HashSet<string> keptHashes = new HashSet<string>();
-                for (int i = 0; i < (tFile.FieldCount); i++) {
+                for (int i = 0; i < tFile.FieldCount; i++) {
                     // Column names are matched case-insensitively by upper-casing them.
-                    switch (((TraceReader)tFile).GetName(i).ToUpper()) {
+                    switch (tFile.GetName(i).ToUpper()) {
                         case "DATABASENAME":
                             colDatabase = i;
                             break;
@@ -111,14 +111,14 @@ namespace StressTesterCommon {
                 }
 
                 //reading data from the trace file
-                while ((((TraceReader)tFile).Read())) {
+                while (tFile.Read()) {
                     isInDbOfInterest = false;
                     //we're only looking for "Query End" events.
-                    if (((TraceReader)tFile).GetString(0) == "Query End") {
+                    if (tFile.GetString(0) == "Query End") {
                         // When no database column was found, Query End events from every database are
                         // kept.
                         if (colDatabase > 0) {
-                            if (string.Equals(this._Connection.Database, ((TraceReader)tFile).GetString(colDatabase), StringComparison.OrdinalIgnoreCase)) {
+                            if (string.Equals(this._Connection.Database, tFile.GetString(colDatabase), StringComparison.OrdinalIgnoreCase)) {
                                 isInDbOfInterest = true;
                             }
                         } else {
@@ -127,7 +127,7 @@ namespace StressTesterCommon {
                         if (isInDbOfInterest) {
                             Query q = new Query();
                             // Column 2 is read as the query text and column 0 as the event name.
-                            q.Text = ((TraceReader)tFile).GetString(2);
+                            q.Text = tFile.GetString(2);
                             q.Name = "Tracefile query " + counter;
                             // With UniqueQueriesOnly, a query whose Hash was already kept is skipped.
                             if (!UniqueQueriesOnly || keptHashes.Add(q.Hash)) {
@@ -142,7 +142,7 @@ namespace StressTesterCommon {
 
                 }
             } finally {
-                ((TraceReader)tFile).Close();
+                tFile.Close();
             }
         }
 
@@ -186,10 +186,10 @@ namespace StressTesterCommon {
             xOutput.Add(xName);
             xName = new XElement("append");
             // Booleans are written as 1 or 0. On loading, any nonzero value reads as true.
-            xName.Value = (this._AppendToOutput == true ? 1 : 0).ToString();
+            xName.Value = (this._AppendToOutput ? 1 : 0).ToString();
             xOutput.Add(xName);
             xName = new XElement("clearcache");
-            xName.Value = (_ClearCache == true ? 1 : 0).ToString();
+            xName.Value = (_ClearCache ? 1 : 0).ToString();
             xTest.Add(xName);
             xName = new XElement("columndelimiter");
             xName.Value = this._LogDelimiter;
@@ -218,8 +218,7 @@ namespace StressTesterCommon {
             AdomdCommand cmd = new AdomdCommand();
             // The database name is escaped because it is placed inside an XML element of the XMLA
             // command.
-            string _cmd = "<Batch xmlns='http://schemas.microsoft.com/analysisservices/2003/engine'><ClearCache><Object><DatabaseID>" + System.Security.SecurityElement.Escape(this.Connection.Database) + "</DatabaseID></Object></ClearCache></Batch>";
-            cmd.CommandText = _cmd;
+            cmd.CommandText = "<Batch xmlns='http://schemas.microsoft.com/analysisservices/2003/engine'><ClearCache><Object><DatabaseID>" + System.Security.SecurityElement.Escape(this.Connection.Database) + "</DatabaseID></Object></ClearCache></Batch>";
             cmd.Connection = cn;
             try {
                 cn.Open();
@@ -262,12 +261,12 @@ namespace StressTesterCommon {
                 this._MSDelayBetweenQueriesTo = int.Parse(Document.Element("test").Element("timebetweenqueries").Element("to").Value);
 
 
-                this.DoClearCache = (int.Parse(Document.Element("test").Element("clearcache").Value) == 0 ? false : true);
+                this.DoClearCache = int.Parse(Document.Element("test").Element("clearcache").Value) != 0;
                 this.TestThreadCount = int.Parse(Document.Element("test").Element("testthreadcount").Value);
 
                 // Every connection type currently produces an SSASConnection.
-                ConnectionType x = (ConnectionType)int.Parse(Document.Element("test").Element("connection").Element("connectiontype").Value);
-                switch (x) {
+                ConnectionType connectionType = (ConnectionType)int.Parse(Document.Element("test").Element("connection").Element("connectiontype").Value);
+                switch (connectionType) {
                     case ConnectionType.SSAS:
                         this.Connection = new SSASConnection();
                         break;
@@ -279,15 +278,15 @@ namespace StressTesterCommon {
                 this._Connection.LoadFromXelement(Document.Element("test").Element("connection"));
 
                 this.OutputPath = Document.Element("test").Element("output").Element("path").Value;
-                this.AppendToOutput = (int.Parse(Document.Element("test").Element("output").Element("append").Value) == 0 ? false : true);
+                this.AppendToOutput = int.Parse(Document.Element("test").Element("output").Element("append").Value) != 0;
 
 
                 this.LogDelimiter = Document.Element("test").Element("output").Element("columndelimiter").Value;
 
-                string test1 = Document.Element("test").Element("querysource").Element("type").Value;
+                string querySourceType = Document.Element("test").Element("querysource").Element("type").Value;
                 // Only the exact, case-sensitive value "trace" selects the trace file source.
                 // Anything else falls back to native.
-                if (test1 == "trace") {
+                if (querySourceType == "trace") {
                     this.QuerySource = new QuerySourceTraceFile(this);
                 } else {
                     this.QuerySource = new QuerySourceNative(this);
