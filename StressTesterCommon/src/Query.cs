@@ -23,12 +23,10 @@ namespace StressTesterCommon {
         /// </summary>
         public string Hash {
             get {
-                System.Security.Cryptography.MD5 x = System.Security.Cryptography.MD5.Create();
-                byte[] array = x.ComputeHash(Encoding.UTF8.GetBytes(this.Text));
+                System.Security.Cryptography.MD5 md5 = System.Security.Cryptography.MD5.Create();
+                byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(this.Text));
                 StringBuilder sb = new StringBuilder();
-                byte[] array2 = array;
-                for (int i = 0; i < array2.Length; i++) {
-                    byte b = array2[i];
+                foreach (byte b in hash) {
                     sb.Append(b.ToString("X2"));
                 }
                 return sb.ToString();
@@ -39,9 +37,9 @@ namespace StressTesterCommon {
             get {
                 // CRLF, lone CR and LF each become one space, then any run of two or more
                 // whitespace characters collapses to one. For example, "a\r\n  b" becomes "a b".
-                string z = System.Text.RegularExpressions.Regex.Replace(_Text, @"\r\n?|\n", " ");
-                z = System.Text.RegularExpressions.Regex.Replace(z, @"\s{2,}", " ");
-                return z;
+                string text = System.Text.RegularExpressions.Regex.Replace(_Text, @"\r\n?|\n", " ");
+                text = System.Text.RegularExpressions.Regex.Replace(text, @"\s{2,}", " ");
+                return text;
             }
             set { _Text = value; }
         }
@@ -50,18 +48,17 @@ namespace StressTesterCommon {
             set { _Text = value; }
         }
         public XElement ToXElement() {
-            XElement x0 = new XElement("query");
-            XAttribute x0a = new XAttribute("id", this.Id.ToString());
-            x0.Add(x0a);
-            XElement x1 = new XElement("name");
-            x1.Value = this._Name;
-            x0.Add(x1);
-            x1 = new XElement("querytext");
+            XElement xQuery = new XElement("query");
+            xQuery.Add(new XAttribute("id", this.Id.ToString()));
+            XElement xElement = new XElement("name");
+            xElement.Value = this._Name;
+            xQuery.Add(xElement);
+            xElement = new XElement("querytext");
             // The raw text is stored, so original line breaks survive a save and load.
-            x1.Value = _Text;
-            x0.Add(x1);
+            xElement.Value = _Text;
+            xQuery.Add(xElement);
 
-            return x0;
+            return xQuery;
 
         }
 

@@ -169,8 +169,7 @@ namespace StressTesterCommon
             _ErrorId = int.Parse(Elem.Element("errorid").Value);
             _ErrorMessage = Elem.Element("errormessage").Value;
 
-            int bleh = int.Parse(Elem.Element("status").Value);
-            _ExecuteStatus = (QueryExecuteStatus)bleh;
+            _ExecuteStatus = (QueryExecuteStatus)int.Parse(Elem.Element("status").Value);
         }
 
         #endregion

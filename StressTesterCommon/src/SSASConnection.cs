@@ -56,7 +56,7 @@ namespace StressTesterCommon
             {
                 // The cell set is fetched but not read; success means the server returned a result
                 // without throwing.
-                CellSet cs = cmd.ExecuteCellSet();
+                cmd.ExecuteCellSet();
                 Ret.ExecuteStatus = QueryExecuteStatus.QuerySucceeded;
             }
             catch (Exception ex)
