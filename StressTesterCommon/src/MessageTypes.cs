@@ -41,10 +41,7 @@ namespace StressTesterCommon
 
         HeartBeat = 14,               // Clients send this periodically so the server knows which are alive
 
-        /// <summary>
-        /// Has no comment describing direction or meaning.
-        /// </summary>
-        ClientTestStarted=15,
+        ClientTestStarted=15,        // Client sends this to server once it has connected to the target and starts the test threads
 
         Abort = 16,                  // Server instructs client to abort the running test
 
