@@ -332,8 +332,7 @@ namespace StressClient
         {
             // Days are not shown, so Hours wraps: 1 day 2 h 3 min 4 s displays as "02:03:04".
             TimeSpan Ts = (DateTime.Now - _TestStarted);
-            string s = Ts.Hours.ToString().PadLeft(2,'0') + ":" + Ts.Minutes.ToString().PadLeft(2,'0') + ":" + Ts.Seconds.ToString().PadLeft(2,'0');
-            TestDuration = s;
+            TestDuration = Ts.Hours.ToString().PadLeft(2,'0') + ":" + Ts.Minutes.ToString().PadLeft(2,'0') + ":" + Ts.Seconds.ToString().PadLeft(2,'0');
         }
 
         void _Client_OnQueryCompleted(QueryResult Result)

@@ -23,7 +23,7 @@ namespace StressClient
       // The client is created before the view model because the model takes it in its constructor.
       _Client = new StressClient();
       _Model = new ClientViewModel(_Client);
-      this.DataContext = (object)_Model;
+      this.DataContext = _Model;
 
       ((INotifyCollectionChanged)Messages.Items).CollectionChanged += MainWindow_CollectionChanged;
     }

@@ -81,7 +81,6 @@ namespace StressServer.Model
 
             while(_Server.Read())
             {
-                var loginName = _Server["LoginName"];
                 QueryEndEvent q = new QueryEndEvent();
                 q.CPUTime = Convert.ToInt32(_Server["CPUTime"]);
                 q.ClientProcessId = Convert.ToInt32(_Server["ClientProcessID"]);
