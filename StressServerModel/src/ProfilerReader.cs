@@ -56,14 +56,11 @@ namespace StressServer.Model
 
         void _Timer_Tick(object sender, EventArgs e)
         {
-            // Each tick only looks at StopTrace; the timer is started again until it is set.
-            _Timer.Stop();
-            if (!StopTrace)
-                _Timer.Start();
-            else
+            // Each tick only looks at StopTrace.
+            if (StopTrace)
             {
-                // Once StopTrace is set, the timer is never restarted, so the trace is closed only
-                // once. Stopping the trace ends ReadTrace's wait for the next event.
+                // Once StopTrace is set, the timer is stopped, so the trace is closed only once.
+                // Stopping the trace ends ReadTrace's wait for the next event.
                 _Server.Stop();
                 _Server.Close();
                 _Timer.Stop();
